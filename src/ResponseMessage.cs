@@ -68,7 +68,7 @@ namespace evsaNor.ApiCommunication2
             }
             else
             {
-                var messages = errorMessage.Split(',');
+                var messages = NormalizeMessage(errorMessage).Split(',');
                 var fM = messages.SingleOrDefault(p => p.Contains("InternalErrorCode"));
                 if (fM != null)
                 {
