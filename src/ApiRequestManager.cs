@@ -46,7 +46,7 @@ namespace evsaNor.ApiCommunication2
 
         public static T ReturnNothing<T>()
         {
-            dynamic p = null;
+            T p = default(T);
             return p;
         }
         public static T Deserialize<T>(string jsonV)

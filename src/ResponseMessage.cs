@@ -53,7 +53,7 @@ namespace evsaNor.ApiCommunication2
             var messages = normalizedMessage.Split(',');
             if (messages.Length > 1)
             {
-                eM = messages[1].Split(':')[1];
+                eM = messages[1].Split(new[] { ':' }, 2)[1];
             }
 
             return eM;
@@ -75,10 +75,10 @@ namespace evsaNor.ApiCommunication2
                     F4FApplicationError errorCode = (F4FApplicationError)int.Parse(fM.Split(':')[1]);
 
                     var em = string.Empty;
-                    var message = messages.SingleOrDefault(p => p.Contains("Message"));
+                    var message = messages.SingleOrDefault(p => p.Split(':')[0].Trim() == "Message");
                     if (message != null)
                     {
-                        em = message.Split(':')[1];
+                        em = message.Split(new[] { ':' }, 2)[1];
                     }
                     result = new F4FApplicationException(em, errorCode);
                 }

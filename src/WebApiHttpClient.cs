@@ -193,8 +193,8 @@ namespace evsaNor.ApiCommunication2
         /// <returns>Returns response data from the call serialized into 'T' type</returns>
         public virtual async System.Threading.Tasks.Task<T> PostAsyncStreamed<T>(string path, object objToSend) => await System.Threading.Tasks.Task.Run(async () =>
         {
-            // The object is sent as a byte array, and the reply is read as raw bytes. Nothing in
-            // this path uses the ResponseMessage wrapper.
+            // The object is sent as a byte array, and the reply is read as raw bytes. A failure's
+            // body is recorded in Error as text, as in the other calls.
             System.Net.Http.ByteArrayContent content = ApiRequestManager.BuildMessageContentByteArray(objToSend);
             System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("POST"),
@@ -211,7 +211,10 @@ namespace evsaNor.ApiCommunication2
             byte[] task = await response.Content.ReadAsByteArrayAsync();
 
             if (!response.IsSuccessStatusCode)
+            {
+                Error = ResponseMessage.SetError(System.Text.Encoding.UTF8.GetString(task), response.StatusCode);
                 return ApiRequestManager.ReturnNothing<T>();
+            }
 
             // The whole body is deserialized directly, not only a Data member.
             return ApiRequestManager.DeserializeBigData<T>(task);

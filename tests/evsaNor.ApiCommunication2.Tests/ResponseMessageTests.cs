@@ -23,7 +23,8 @@ namespace evsaNor.ApiCommunication2.Tests
         [Theory]
         [InlineData("{\"InternalErrorCode\":3,\"Message\":\"Item not found\"}")]
         [InlineData("{\"Message\":\"Item not found\",\"InternalErrorCode\":3}")]
-        public void InternalErrorCodeFormGivesCodeAndMessageInEitherOrder(string body)
+        [InlineData("{\"Message\":\"Item not found\",\"ExceptionMessage\":\"Sequence contains no elements\",\"InternalErrorCode\":3}")]
+        public void InternalErrorCodeFormGivesCodeAndMessageInEitherOrderBesideExceptionMessage(string body)
         {
             var error = ResponseMessage.SetError(body, HttpStatusCode.NotFound);
 

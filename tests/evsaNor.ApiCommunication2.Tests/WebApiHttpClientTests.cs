@@ -90,6 +90,9 @@ namespace evsaNor.ApiCommunication2.Tests
             Assert.Equal(report.Id, returned.Id);
             Assert.Equal("report", returned.Title);
             Assert.Equal("report", (await client.GetAsync<Document>($"reports/{report.Id}")).Title);
+
+            Assert.Null(await client.PostAsyncStreamed<Document>("reports/of/2026", report));
+            Assert.Equal(HttpStatusCode.NotFound, client.Error.ERROR_CODE);
         }
 
         [Fact]
