@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
 namespace evsaNor.ApiCommunication2
 {
     public class ApiRequestManager
@@ -46,8 +45,7 @@ namespace evsaNor.ApiCommunication2
 
         public static T ReturnNothing<T>()
         {
-            T p = default(T);
-            return p;
+            return default(T);
         }
         public static T Deserialize<T>(string jsonV)
         {
@@ -77,7 +75,7 @@ namespace evsaNor.ApiCommunication2
             var jsonV = Serialize<object>(objectToSerialize);
 
             var content = new StringContent(jsonV);
-            content.Headers.ContentType.MediaType = "application/json"; ;
+            content.Headers.ContentType.MediaType = "application/json";
             return content;
         }
         public static StringContent BuildMessageContent<T>(T objectToSerialize)
@@ -85,15 +83,15 @@ namespace evsaNor.ApiCommunication2
             var jsonV = Serialize(objectToSerialize);
 
             var content = new StringContent(jsonV);
-            content.Headers.ContentType.MediaType = "application/json"; ;
+            content.Headers.ContentType.MediaType = "application/json";
             return content;
         }
 
         public static ByteArrayContent BuildMessageContentByteArray<T>(T objectToSerialize)
         {
-            var jsonV = SerializeBigData(objectToSerialize);
+            var bytes = SerializeBigData(objectToSerialize);
 
-            var content = new ByteArrayContent(jsonV);
+            var content = new ByteArrayContent(bytes);
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-binary");
             return content;
         }
