@@ -40,7 +40,6 @@ namespace evsaNor.ApiCommunication2
             {
                 errorCode = (F4FApplicationError)Enum.Parse(typeof(F4FApplicationError),
              messages[0].Split(':')[1]);
-                ;
             }
 
             return errorCode;
@@ -48,15 +47,15 @@ namespace evsaNor.ApiCommunication2
         private static string GetErrorMessage(string errorMessage)
         {
             var normalizedMessage = NormalizeMessage(errorMessage);
-            var eM = string.Empty;
+            var message = string.Empty;
 
             var messages = normalizedMessage.Split(',');
             if (messages.Length > 1)
             {
-                eM = messages[1].Split(new[] { ':' }, 2)[1];
+                message = messages[1].Split(new[] { ':' }, 2)[1];
             }
 
-            return eM;
+            return message;
         }
         private static F4FApplicationException Deserialize(string errorMessage)
         {
@@ -69,25 +68,25 @@ namespace evsaNor.ApiCommunication2
             else
             {
                 var messages = NormalizeMessage(errorMessage).Split(',');
-                var fM = messages.SingleOrDefault(p => p.Contains("InternalErrorCode"));
-                if (fM != null)
+                var codeField = messages.SingleOrDefault(p => p.Contains("InternalErrorCode"));
+                if (codeField != null)
                 {
-                    F4FApplicationError errorCode = (F4FApplicationError)int.Parse(fM.Split(':')[1]);
+                    F4FApplicationError errorCode = (F4FApplicationError)int.Parse(codeField.Split(':')[1]);
 
-                    var em = string.Empty;
-                    var message = messages.SingleOrDefault(p => p.Split(':')[0].Trim() == "Message");
-                    if (message != null)
+                    var message = string.Empty;
+                    var messageField = messages.SingleOrDefault(p => p.Split(':')[0].Trim() == "Message");
+                    if (messageField != null)
                     {
-                        em = message.Split(new[] { ':' }, 2)[1];
+                        message = messageField.Split(new[] { ':' }, 2)[1];
                     }
-                    result = new F4FApplicationException(em, errorCode);
+                    result = new F4FApplicationException(message, errorCode);
                 }
             }
             return result;
         }
         public static ResponseMessage SetError(string errorMessage, HttpStatusCode errorCode)
         {
-            errorMessage = errorMessage.ToString().Trim(new char[2] { '\\', '"' });
+            errorMessage = errorMessage.Trim(new char[2] { '\\', '"' });
 
             var f4fEx = Deserialize(errorMessage);
 
