@@ -74,7 +74,7 @@ namespace evsaNor.ApiCommunication2
         {
             // Only 401 throws. Every other failing status is left to the caller, which records it
             // in Error and returns ReturnNothing.
-            if ((int)response.StatusCode == 401)
+            if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 throw new System.UnauthorizedAccessException();
         }
 
@@ -196,28 +196,28 @@ namespace evsaNor.ApiCommunication2
             // The object is sent as a byte array, and the reply is read as raw bytes. A failure's
             // body is recorded in Error as text, as in the other calls.
             System.Net.Http.ByteArrayContent content = ApiRequestManager.BuildMessageContentByteArray(objToSend);
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("POST"),
                     GetFullAddress(path))
             { Content = content };
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
-            byte[] task = await response.Content.ReadAsByteArrayAsync();
+            byte[] body = await response.Content.ReadAsByteArrayAsync();
 
             if (!response.IsSuccessStatusCode)
             {
-                Error = ResponseMessage.SetError(System.Text.Encoding.UTF8.GetString(task), response.StatusCode);
+                Error = ResponseMessage.SetError(System.Text.Encoding.UTF8.GetString(body), response.StatusCode);
                 return ApiRequestManager.ReturnNothing<T>();
             }
 
             // The whole body is deserialized directly, not only a Data member.
-            return ApiRequestManager.DeserializeBigData<T>(task);
+            return ApiRequestManager.DeserializeBigData<T>(body);
         }).ConfigureAwait(false);
 
         /// <summary>
@@ -231,15 +231,15 @@ namespace evsaNor.ApiCommunication2
         {
             // The object is serialized into string content by ApiRequestManager.
             System.Net.Http.StringContent content = ApiRequestManager.BuildMessageContent(objToSend);
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("POST"),
                     GetFullAddress(path))
             { Content = content };
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
@@ -269,15 +269,15 @@ namespace evsaNor.ApiCommunication2
         {
             // This overload takes an untyped object, and its address has no id added.
             System.Net.Http.StringContent content = ApiRequestManager.BuildMessageContent(objToSend);
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("PUT"),
                     GetFullAddress(path))
             { Content = content };
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
@@ -308,15 +308,15 @@ namespace evsaNor.ApiCommunication2
             // The id is added as the last path segment, e.g. "api/users" and an id give
             // "api/users/{id}". The object goes in the body as well.
             System.Net.Http.StringContent content = ApiRequestManager.BuildMessageContent(objToSend);
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("PUT"),
                     GetFullAddress(path + $"/{objId}"))
             { Content = content };
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
@@ -344,15 +344,15 @@ namespace evsaNor.ApiCommunication2
         {
             // This is the only PUT that calls the generic BuildMessageContent<T>.
             System.Net.Http.StringContent content = ApiRequestManager.BuildMessageContent<T>(objToSend);
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("PUT"),
                     GetFullAddress(path))
             { Content = content };
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
@@ -386,14 +386,14 @@ namespace evsaNor.ApiCommunication2
         public async System.Threading.Tasks.Task<T> DeleteAsync<T>(string path, int objIdToDelete) => await System.Threading.Tasks.Task.Run(async () =>
         {
             // An int id is added as a path segment, e.g. "api/users/5". No body is sent.
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("DELETE"),
                     GetFullAddress(path + $"/{objIdToDelete}"));
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
@@ -419,14 +419,14 @@ namespace evsaNor.ApiCommunication2
         public async System.Threading.Tasks.Task<T> DeleteAsync<T>(string path, Guid objIdToDelete) => await System.Threading.Tasks.Task.Run(async () =>
         {
             // A Guid id is added as a path segment, using its default string format.
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("DELETE"),
                     GetFullAddress(path + $"/{objIdToDelete}"));
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
             System.Threading.Tasks.Task<string> taskLines = response.Content.ReadAsStringAsync();
@@ -453,15 +453,15 @@ namespace evsaNor.ApiCommunication2
             // added.
             System.Net.Http.StringContent content = ApiRequestManager.BuildMessageContent(objIdToDelete);
 
-            System.Net.Http.HttpRequestMessage x = new System.Net.Http.HttpRequestMessage(
+            System.Net.Http.HttpRequestMessage requestMessage = new System.Net.Http.HttpRequestMessage(
                     new System.Net.Http.HttpMethod("DELETE"),
                     GetFullAddress(path))
             { Content = content };
 
-            TryAppendTokenToRequest(x);
+            TryAppendTokenToRequest(requestMessage);
 
             System.Net.Http.HttpResponseMessage response =
-                 await this.SendAsync(x).ConfigureAwait(false);
+                 await this.SendAsync(requestMessage).ConfigureAwait(false);
 
             ValidateResponse(response);
 
